@@ -125,6 +125,7 @@ namespace GrapeCity.Installers.Ultimate
 
         private void _actProc_Exited(object sender, EventArgs e)
         {
+            AppExitCode = (ApplicationExitCode)_actProc.ExitCode;
             _success = true;
         }
 

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using GrapeCity.Installers.Ultimate.Operations;
 
 namespace GrapeCity.Installers.Ultimate
 {
@@ -29,6 +30,7 @@ namespace GrapeCity.Installers.Ultimate
                         button1 = new Button();
                         this.ButtonGrid.ColumnDefinitions.Add(new ColumnDefinition());
                         button1.HorizontalAlignment = HorizontalAlignment.Center;
+                        button1.Content = CommonOps.GetResourceString("OK");
                         button1.Click += this.OKButton_Click;
                         // The button style comes from application resources, so
                         // Application.Current must exist and define ExitPageButtonStyle for the
@@ -44,12 +46,14 @@ namespace GrapeCity.Installers.Ultimate
                         this.ButtonGrid.ColumnDefinitions.Add(new ColumnDefinition());
                         button2 = new Button();
                         button2.HorizontalAlignment = HorizontalAlignment.Center;
+                        button2.Content = CommonOps.GetResourceString("OK");
                         button2.Click += this.OKButton_Click;
                         button2.Style = (Style)Application.Current.Resources["ExitPageButtonStyle"];
                         Grid.SetColumn(button2, 0);
                         this.ButtonGrid.Children.Add(button2);
                         button3 = new Button();
                         button3.HorizontalAlignment = HorizontalAlignment.Center;
+                        button3.Content = CommonOps.GetResourceString("Cancel");
                         button3.Style = (Style)Application.Current.Resources["ExitPageButtonStyle"];
                         button3.Click += this.CancelButton1_Click;
                         Grid.SetColumn(button3, 1);
@@ -62,12 +66,14 @@ namespace GrapeCity.Installers.Ultimate
                         this.ButtonGrid.ColumnDefinitions.Add(new ColumnDefinition());
                         button4 = new Button();
                         button4.HorizontalAlignment = HorizontalAlignment.Center;
+                        button4.Content = CommonOps.GetResourceString("Yes");
                         button4.Click += this.OKButton_Click;
                         button4.Style = (Style)Application.Current.Resources["ExitPageButtonStyle"];
                         Grid.SetColumn(button4, 0);
                         this.ButtonGrid.Children.Add(button4);
                         button5 = new Button();
                         button5.HorizontalAlignment = HorizontalAlignment.Center;
+                        button5.Content = CommonOps.GetResourceString("No");
                         button5.Style = (Style)Application.Current.Resources["ExitPageButtonStyle"];
                         button5.Click += this.CancelButton1_Click;
                         Grid.SetColumn(button5, 1);
@@ -83,18 +89,21 @@ namespace GrapeCity.Installers.Ultimate
                         // give the caller the same result.
                         Button button6 = new Button();
                         button6.HorizontalAlignment = HorizontalAlignment.Center;
+                        button6.Content = CommonOps.GetResourceString("Yes");
                         button6.Click += this.OKButton_Click;
                         button6.Style = (Style)Application.Current.Resources["ExitPageButtonStyle"];
                         Grid.SetColumn(button6, 0);
                         this.ButtonGrid.Children.Add(button6);
                         Button button7 = new Button();
                         button7.HorizontalAlignment = HorizontalAlignment.Center;
+                        button7.Content = CommonOps.GetResourceString("No");
                         button7.Style = (Style)Application.Current.Resources["ExitPageButtonStyle"];
                         button7.Click += this.CancelButton1_Click;
                         Grid.SetColumn(button7, 1);
                         this.ButtonGrid.Children.Add(button7);
                         Button button8 = new Button();
                         button8.HorizontalAlignment = HorizontalAlignment.Center;
+                        button8.Content = CommonOps.GetResourceString("Cancel");
                         button8.Style = (Style)Application.Current.Resources["ExitPageButtonStyle"];
                         button8.Click += this.CancelButton1_Click;
                         Grid.SetColumn(button8, 2);

@@ -1,5 +1,6 @@
 using GrapeCity.Installers.Ultimate.Containers;
 using GrapeCity.Installers.Ultimate.Variables;
+using System;
 using System.Net;
 using System.Windows;
 
@@ -48,6 +49,53 @@ namespace GrapeCity.Installers.Ultimate.Operations
                 CommonOps.AddToLog(CommonOps.GetResourceString("TargetsiteLog"), e.TargetSite.ToString());
                 return false;
             }
+        }
+
+        /// <summary>
+        /// The installer's length as the server reports it to a HEAD request; 0 when it can't be
+        /// had.
+        /// </summary>
+        internal static long GetFileSize(string url)
+        {
+            try
+            {
+                HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(url);
+                request.Timeout = 15000;
+                request.Method = "HEAD";
+                if (!string.IsNullOrEmpty(Global.ProxyUrl))
+                {
+                    request.Proxy = CreateProxy();
+                }
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                {
+                    return Math.Max(0, response.ContentLength);
+                }
+            }
+            catch (Exception e)
+            {
+                CommonOps.AddToLog(CommonOps.GetResourceString("LineLog"), 71.ToString());
+                CommonOps.AddToLog(CommonOps.GetResourceString("ExceptionLog"), e.Message);
+                CommonOps.AddToLog(CommonOps.GetResourceString("TargetsiteLog"), e.TargetSite.ToString());
+                return 0;
+            }
+        }
+
+        /// <summary>
+        /// A WebClient that goes through Global.ProxyUrl when one is set.
+        /// </summary>
+        internal static WebClient CreateWebClient()
+        {
+            WebClient client = new WebClient();
+            if (!string.IsNullOrEmpty(Global.ProxyUrl))
+            {
+                client.Proxy = CreateProxy();
+            }
+            return client;
+        }
+
+        private static WebProxy CreateProxy()
+        {
+            return new WebProxy(Global.ProxyUrl, true) { Credentials = new NetworkCredential(Global.ProxyUser, Global.ProxyPassWord) };
         }
     }
 }

@@ -1,0 +1,8 @@
+namespace GrapeCity.Installers.Ultimate.Enums
+{
+    public enum ActivationAction
+    {
+        Activate,
+        Deactivate
+    }
+}
