@@ -1,0 +1,4 @@
+@echo off
+rem Placeholder installer served by stubs/DownloadServer in place of the real one.
+echo SampleReports installed.
+exit /b 0
