@@ -14,7 +14,7 @@ namespace Installer.Tests
         {
             Thread[] threads = Enumerable.Range(0, 4).Select(t => new Thread(() =>
             {
-                for (int i = 0; i < 100; i++)
+                for (int i = 0; i < 500; i++)
                 {
                     CommonOps.AddToLog(CommonOps.GetResourceString("LineLog"), "log-test-" + t);
                 }
@@ -28,7 +28,7 @@ namespace Installer.Tests
                 thread.Join();
             }
 
-            Assert.Equal(400, Regex.Matches(Global.InstallLog, @"^Line: log-test-\d\r?$", RegexOptions.Multiline).Count);
+            Assert.Equal(2000, Regex.Matches(Global.InstallLog, @"^Line: log-test-\d\r?$", RegexOptions.Multiline).Count);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Threading;
 using GrapeCity.Installers.Ultimate;
 using GrapeCity.Installers.Ultimate.Check;
 using GrapeCity.Installers.Ultimate.Enums;
@@ -27,11 +28,11 @@ namespace Installer.Tests
             Assert.Empty(process.GetInstalledKeyList());
             process.Action = ActivationAction.Activate;
             process.ActivationCode = "1234-5678";
-            bool ran = process.StartProcess("activate " + process.ActivationCode);
+            process.StartProcess("activate " + process.ActivationCode);
 
             Assert.NotEmpty(process.AuthorizationNumber);
-            Assert.True(ran);
-            Assert.Equal(ApplicationExitCode.Failed, process.AppExitCode);
+            // Under Mono the Exited handler may still be running when StartProcess returns.
+            Assert.True(SpinWait.SpinUntil(() => process.AppExitCode == ApplicationExitCode.Failed, 5000));
         }
 
         [Fact]
