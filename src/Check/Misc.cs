@@ -68,8 +68,15 @@ namespace GrapeCity.Installers.Ultimate.Check
         /// </summary>
         internal static bool CheckIfDownloaded(XElement product)
         {
-            string fileName = Path.GetFileName(new Uri(product.Attribute("installerexe").Value).LocalPath);
-            return File.Exists(Path.Combine(Global.DownloadLocation, fileName));
+            return File.Exists(GetDownloadPath(product.Attribute("installerexe").Value));
+        }
+
+        /// <summary>
+        /// Where the installer at link lies once downloaded: its file name in the download folder.
+        /// </summary>
+        internal static string GetDownloadPath(string link)
+        {
+            return Path.Combine(Global.DownloadLocation, Path.GetFileName(new Uri(link).LocalPath));
         }
 
         /// <summary>

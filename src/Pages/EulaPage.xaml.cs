@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
+using GrapeCity.Installers.Ultimate.Check;
 using GrapeCity.Installers.Ultimate.Containers;
 using GrapeCity.Installers.Ultimate.Controls;
 using GrapeCity.Installers.Ultimate.Operations;
@@ -51,7 +51,7 @@ namespace GrapeCity.Installers.Ultimate.Pages
                 ProductName = t.ProductName,
                 ProductLink = t.Link,
                 ProductSwitches = t.Switches,
-                DownloadLoc = Path.Combine(Global.DownloadLocation, Path.GetFileName(new Uri(t.Link).LocalPath)),
+                DownloadLoc = Misc.GetDownloadPath(t.Link),
                 Install = true,
                 InstallOnly = t.TileType == DTITileControl.TileTypeEnum.DTIUpgradeDownloaded,
                 UninstallString = t.MSIUninstallString
