@@ -34,6 +34,8 @@ namespace GrapeCity.Installers.Ultimate
 
         private void PreProductSelectionPage_Loaded(object sender, RoutedEventArgs e)
         {
+            // Runs once: Back from the agreement page loads this same page again.
+            this.Loaded -= PreProductSelectionPage_Loaded;
             //productVersions
             var productversions = Global.MainProductXml?.Root?.Descendants("Version");
             // Without a loaded product file the combo box stays empty and no tiles are shown.
