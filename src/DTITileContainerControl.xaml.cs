@@ -80,10 +80,10 @@ namespace GrapeCity.Installers.Ultimate
             {
                 _dtiTileControls = value;
                 // Setting Tiles replaces the whole grid content and restarts placement at row 0,
-                // column 0; a null list throws here.
+                // column 0 on a fresh set of Rows rows; a null list throws here.
                 mainGrid.Children.Clear();
                 currentRow = currentColumn = 0;
-                mainGrid.RowDefinitions.Clear();
+                SetGridRows();
                 foreach (var dtt in _dtiTileControls)
                 {
                     AddTile(dtt);
