@@ -72,9 +72,8 @@ namespace GrapeCity.Installers.Ultimate.Operations
                     {
                         if (gccts.Any(g => g.ProductName == prd.Attribute("ControlPanelEntry").Value))
                         {
-                            // Version throws on null or non-numeric strings, so a matching entry
-                            // without a valid DisplayVersion makes this whole method throw.
-                            Version ver = new Version(gccts.Where(g => g.ProductName == prd.Attribute("ControlPanelEntry").Value).FirstOrDefault().Version);
+                            // A matching entry without a readable DisplayVersion counts as older.
+                            Version ver = ParseInstalledVersion(gccts.Where(g => g.ProductName == prd.Attribute("ControlPanelEntry").Value).FirstOrDefault().Version);
                             Version av = new Version(prd.Attribute("version").Value);
                             // Comparing parsed versions gives an ordering by number, not by text:
                             // 4.10 > 4.9.
@@ -163,7 +162,7 @@ namespace GrapeCity.Installers.Ultimate.Operations
                         // switch and product code to be written together as one token.
                         prdtile.MSIUninstallString = gcinstll.UninstallString.ToLower().Replace("/i", "/x").Split()[1];
                     }
-                    Version ver = new Version(gcinstll.Version);
+                    Version ver = ParseInstalledVersion(gcinstll.Version);
                     Version av = new Version(prd.Attribute("version").Value);
                     if (ver < av)
                     {
@@ -190,6 +189,18 @@ namespace GrapeCity.Installers.Ultimate.Operations
             }
             prdtile.TileType = (alreadyDownloaded ? DTITileControl.TileTypeEnum.DTIUpgradeDownloaded : DTITileControl.TileTypeEnum.DTIUpgrade);
             return prdtile;
+        }
+
+        /// <summary>
+        /// An installed product's DisplayVersion: a bare major number such as "5" reads as 5.0, and
+        /// a missing or unreadable one as 0.0, so the product counts as an older install.
+        /// </summary>
+        private static Version ParseInstalledVersion(string displayVersion)
+        {
+            Version ver;
+            if (Version.TryParse(displayVersion, out ver) || Version.TryParse(displayVersion + ".0", out ver))
+                return ver;
+            return new Version(0, 0);
         }
     }
 }
