@@ -188,7 +188,8 @@ namespace GrapeCity.Installers.Ultimate
                 catch (Exception exc)
                 {
                     MessageBox.Show(exc.Message);
-                    Debugger.Break();
+                    if (Debugger.IsAttached)
+                        Debugger.Break();
                 }
             }
         }
