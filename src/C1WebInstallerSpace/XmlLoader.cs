@@ -38,6 +38,7 @@ namespace C1WebInstallerSpace
           public string MsiUrl64 { get; set; }
           public int MsiSize64 { get; set; }
           public string MsiUrlAlt { get; set; }
+          public int MsiSizeAlt { get; set; }
           public string HelpUrl { get; set; }
           public int HelpSize { get; set; }
 
@@ -396,7 +397,7 @@ namespace C1WebInstallerSpace
                               setupEntry.MsiUrlAlt = varExpander.GetExpansion(strInfo);
                               if(xmlNode.Attributes["Size"] != null && int.TryParse(xmlNode.Attributes["Size"].Value, out intValue))
                               {
-                                  setupEntry.HelpSize = intValue;
+                                  setupEntry.MsiSizeAlt = intValue;
                               }
                               break;  
 
