@@ -57,6 +57,10 @@ namespace GrapeCity.Installers.Ultimate.Operations
                 CommonOps.AddToLog(CommonOps.GetResourceString("TargetsiteLog"), e.TargetSite.ToString());
                 return false;
             }
+            finally
+            {
+                Internet_Settings.Close();
+            }
             return false;
         }
 
@@ -220,7 +224,9 @@ namespace GrapeCity.Installers.Ultimate.Operations
                                 UninstallString = Ret1.GetValue("UninstallString")?.ToString()
                             });
                         }
+                        Ret1.Close();
                     }
+                    Ret.Close();
                 }
                 catch (Exception e)
                 {
@@ -247,7 +253,9 @@ namespace GrapeCity.Installers.Ultimate.Operations
                                 UninstallString = Ret1.GetValue("UninstallString")?.ToString()
                             });
                         }
+                        Ret1.Close();
                     }
+                    Ret.Close();
                 }
                 catch (Exception e)
                 {
@@ -359,6 +367,9 @@ namespace GrapeCity.Installers.Ultimate.Operations
             { Directory.CreateDirectory(pathName); }
             RC1Install.SetValue("LastDownloadLocation", pathName);
             RC1Install.SetValue("SentSystemInfo", "0");
+            RC1Install.Close();
+            RBaseC1.Close();
+            RSoftware.Close();
 
 
             return user_guid;
