@@ -154,6 +154,11 @@ namespace GrapeCity.Installers.Ultimate
             // remove events rather than recounted. Example: 2 checked, one ticked, one unticked
             // gives 2.
             totalProducts = ProductTileContainer.Tiles.Where(t => t.cbSelect.IsChecked == true)?.Count() ?? 0;
+            StartBtn.ToolTip = totalProducts > 0 ? null : CommonOps.GetResourceString("NoProds");
+            StartBtn.IsEnabled = totalProducts > 0;
+            StartBtn.Style = totalProducts > 0 ?
+                Application.Current.Resources["GenerateBtnStyle"] as Style :
+                Application.Current.Resources["GenerateBtnDisabledStyle"] as Style;
 
 
             // The handlers are attached only to the new tiles, after the count is taken.
