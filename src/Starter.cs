@@ -68,10 +68,12 @@ namespace GrapeCity.Installers.Ultimate
                     Environment.GetFolderPath(
                         Environment.SpecialFolder.Personal),
                     Application.Current.Resources["Logfile"].ToString());
-            // Rewrites the whole log every 2 seconds until operations are completed; write errors
-            // are swallowed so a locked file only skips that write.
-            while (!Variables.Global.OperationsCompleted)
+            // Rewrites the whole log every 2 seconds until operations are completed, and once more
+            // after that; write errors are swallowed so a locked file only skips that write.
+            bool completed = false;
+            while (!completed)
             {
+                completed = Variables.Global.OperationsCompleted;
                 try
                 {
                     File.WriteAllText(logPath, Variables.Global.InstallLog,
