@@ -17,14 +17,14 @@ namespace GrapeCity.Installers.Ultimate
             if(Check.Misc.CheckIfCanGoToWeb())
             {
                 // Two WriteLog loops are started, and both write the same file until
-                // OperationsCompleted is set.
-                var wGetWholeJsonFromAzureThread = new Thread(WriteLog);
+                // OperationsCompleted is set; as background threads they end with the process.
+                var wGetWholeJsonFromAzureThread = new Thread(WriteLog) { IsBackground = true };
                 wGetWholeJsonFromAzureThread.Start();
 
                 var sendStartData = new Thread(SendStartServerData);
                 sendStartData.Start();
 
-                var wroteLogBeforeShowMainWindowThread = new Thread(WriteLog);
+                var wroteLogBeforeShowMainWindowThread = new Thread(WriteLog) { IsBackground = true };
                 wroteLogBeforeShowMainWindowThread.Start();
 
                 Variables.Global.NoInternet = false;
