@@ -194,11 +194,11 @@ namespace GrapeCity.Installers.Ultimate.Operations
         /// <returns>A list of container objects, which contains display name, version and uninstall string</returns>
         internal static List<GrapeCityContainer> GetGCInstalls()
         {
-            // The result is cached in Global.GCCntanrs for the whole process. Later calls rescan
+            // The result is cached in Global.GCContainers for the whole process. Later calls rescan
             // nothing, but they still log the list every time.
-            if (Global.GCCntanrs == null)
+            if (Global.GCContainers == null)
             {
-                Global.GCCntanrs = new List<GrapeCityContainer>();
+                Global.GCContainers = new List<GrapeCityContainer>();
                 RegistryKey Ret;
                 string x64 = @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall";
                 string x = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
@@ -217,7 +217,7 @@ namespace GrapeCity.Installers.Ultimate.Operations
                         {
                             // DisplayName and DisplayVersion may be null when the values are
                             // missing or are not strings.
-                            Global.GCCntanrs.Add(new GrapeCityContainer
+                            Global.GCContainers.Add(new GrapeCityContainer
                             {
                                 ProductName = Ret1.GetValue("DisplayName") as string,
                                 Version = Ret1.GetValue("DisplayVersion") as string,
@@ -246,7 +246,7 @@ namespace GrapeCity.Installers.Ultimate.Operations
                         RegistryKey Ret1 = Ret.OpenSubKey(k);
                         if (Ret1.GetValue("Publisher") is string publisher && publisher.Contains("GrapeCity"))
                         {
-                            Global.GCCntanrs.Add(new GrapeCityContainer
+                            Global.GCContainers.Add(new GrapeCityContainer
                             {
                                 ProductName = Ret1.GetValue("DisplayName") as string,
                                 Version = Ret1.GetValue("DisplayVersion") as string,
@@ -268,12 +268,12 @@ namespace GrapeCity.Installers.Ultimate.Operations
 
             }
             CommonOps.AddToLog(CommonOps.GetResourceString("GCInstLog"), string.Empty);
-            foreach (var GCproduct in Global.GCCntanrs)
+            foreach (var GCproduct in Global.GCContainers)
             {
                 CommonOps.AddToLog(GCproduct.ProductName, GCproduct.Version);
             }
 
-            return Global.GCCntanrs;
+            return Global.GCContainers;
         }
 
 

@@ -24,18 +24,17 @@ namespace GrapeCity.Installers.Ultimate.Operations
         /// <returns>List of DTI Tiles</returns>
         internal static List<DTITileControl> GetTilesFromXml()
         {
-            var diti = new List<DTITileControl>();
-            var gccts = RegistryOperations.GetGCInstalls();
+            var tiles = new List<DTITileControl>();
+            var gcInstalls = RegistryOperations.GetGCInstalls();
             int i = 0;
             // Global.ProductXml must already be loaded before this runs.
-            var ltlpdtcs = Global.ProductXml;
-            if (ltlpdtcs.Root.Descendants("Product").Any())
+            if (Global.ProductXml.Root.Descendants("Product").Any())
             {
                 // The installer's major version is the catalog root "version" attribute with the
                 // two name prefixes removed, keeping the part before the first dot. For example,
                 // "GrapeCity5.2" becomes "5".
-                string installerversion = ltlpdtcs.Root.Attribute("version").Value.Replace("VelteNor", "").Replace("GrapeCity", "").Split('.')[0];
-                foreach (XElement prd in ltlpdtcs.Root.Descendants("Product"))
+                string installerversion = Global.ProductXml.Root.Attribute("version").Value.Replace("VelteNor", "").Replace("GrapeCity", "").Split('.')[0];
+                foreach (XElement prd in Global.ProductXml.Root.Descendants("Product"))
                 {
                     bool alreadyDownloaded = Misc.CheckIfDownloaded(prd);
                     string version = prd.Attribute("version").Value;
@@ -62,7 +61,7 @@ namespace GrapeCity.Installers.Ultimate.Operations
                         control.cbSelect.IsChecked = false;
                         control.MainGrid.Visibility = Visibility.Hidden;
                         control.PreviewTxt.Visibility = Visibility.Visible;
-                        diti.Add(control);
+                        tiles.Add(control);
                         continue;
                     }
                     // ControlPanelEntry may list several uninstall display names separated by ';'.
@@ -70,24 +69,24 @@ namespace GrapeCity.Installers.Ultimate.Operations
                     var allrefs = prd.Attribute("ControlPanelEntry").Value.Split(';');
                     if (allrefs.Length == 1)
                     {
-                        if (gccts.Any(g => g.ProductName == prd.Attribute("ControlPanelEntry").Value))
+                        if (gcInstalls.Any(g => g.ProductName == prd.Attribute("ControlPanelEntry").Value))
                         {
                             // A matching entry without a readable DisplayVersion counts as older.
-                            Version ver = ParseInstalledVersion(gccts.Where(g => g.ProductName == prd.Attribute("ControlPanelEntry").Value).FirstOrDefault().Version);
-                            Version av = new Version(prd.Attribute("version").Value);
+                            Version ver = ParseInstalledVersion(gcInstalls.Where(g => g.ProductName == prd.Attribute("ControlPanelEntry").Value).FirstOrDefault().Version);
+                            Version catalogVersion = new Version(prd.Attribute("version").Value);
                             // Comparing parsed versions gives an ordering by number, not by text:
                             // 4.10 > 4.9.
-                            if (ver < av)
+                            if (ver < catalogVersion)
                             {
                                 control.TileType = (alreadyDownloaded ? DTITileControl.TileTypeEnum.DTIUpgradeDownloaded : DTITileControl.TileTypeEnum.Upgrade);
-                                diti.Add(control);
+                                tiles.Add(control);
                             }
-                            else if (ver > av)
+                            else if (ver > catalogVersion)
                             {
                                 control.TileType = DTITileControl.TileTypeEnum.NewerVersion;
-                                diti.Add(control);
+                                tiles.Add(control);
                             }
-                            else if (ver == av)
+                            else if (ver == catalogVersion)
                             {
                                 if (prd.Attribute("CheckInstallationType") != null && prd.Attribute("CheckInstallationType").Value == "true")
                                 {
@@ -95,8 +94,8 @@ namespace GrapeCity.Installers.Ultimate.Operations
                                     bool ultInst = Misc.CheckIfUltimateInstalled();
                                     // The key checks get only the major number of the catalog
                                     // version, for example "20" from 20.1.3.
-                                    bool wceInst = Misc.CheckIfEnterpriseKey(av.ToString().Split('.')[0]);
-                                    bool wijmoInst = Misc.CheckIfWijmoKey(av.ToString().Split('.')[0]);
+                                    bool wceInst = Misc.CheckIfEnterpriseKey(catalogVersion.ToString().Split('.')[0]);
+                                    bool wijmoInst = Misc.CheckIfWijmoKey(catalogVersion.ToString().Split('.')[0]);
                                     if (fullInst)
                                         control.TileType = DTITileControl.TileTypeEnum.Installed;
                                     if (!fullInst)
@@ -114,12 +113,12 @@ namespace GrapeCity.Installers.Ultimate.Operations
                                         }
                                     }
 
-                                    diti.Add(control);
+                                    tiles.Add(control);
                                 }
                                 else
                                 {
                                     control.TileType = DTITileControl.TileTypeEnum.Installed;
-                                    diti.Add(control);
+                                    tiles.Add(control);
                                 }
                             }
 
@@ -129,52 +128,52 @@ namespace GrapeCity.Installers.Ultimate.Operations
                             // Not installed at all: offered for download, or marked as downloaded
                             // if the installer file is already there.
                             control.TileType = (alreadyDownloaded ? DTITileControl.TileTypeEnum.DTIUpgradeDownloaded : DTITileControl.TileTypeEnum.DTIUpgrade);
-                            diti.Add(control);
+                            tiles.Add(control);
                         }
                     }
                     else
                     {
-                        var res = GetControlFromSplits(allrefs, gccts, prd, control, alreadyDownloaded);
+                        var res = GetControlFromSplits(allrefs, gcInstalls, prd, control, alreadyDownloaded);
                         if (res != null)
-                            diti.Add(res);
+                            tiles.Add(res);
                     }
                 }
 
             }
-            return diti;
+            return tiles;
         }
 
         /// <summary>
         /// Uses the first name in splits that is found installed, in the order listed. If none is
         /// found, the tile is offered as a download. This never returns null.
         /// </summary>
-        private static DTITileControl GetControlFromSplits(string[] splits, List<GrapeCityContainer> gcinstlls, XElement prd, DTITileControl prdtile, bool alreadyDownloaded)
+        private static DTITileControl GetControlFromSplits(string[] splits, List<GrapeCityContainer> gcInstalls, XElement prd, DTITileControl prdtile, bool alreadyDownloaded)
         {
             foreach (var split in splits)
             {
-                if (gcinstlls.Any(g => g.ProductName == split))
+                if (gcInstalls.Any(g => g.ProductName == split))
                 {
-                    var gcinstll = gcinstlls.Where(g => g.ProductName == split).FirstOrDefault();
-                    if (!string.IsNullOrEmpty(gcinstll.UninstallString) && gcinstll.UninstallString.ToLower().Trim().StartsWith("msiexec"))
+                    var gcInstall = gcInstalls.Where(g => g.ProductName == split).FirstOrDefault();
+                    if (!string.IsNullOrEmpty(gcInstall.UninstallString) && gcInstall.UninstallString.ToLower().Trim().StartsWith("msiexec"))
                     {
                         // Takes the second whitespace-separated token of the lowercased msiexec
                         // command, for example "msiexec.exe /i{guid}" → "/x{guid}". This needs the
                         // switch and product code to be written together as one token.
-                        prdtile.MSIUninstallString = gcinstll.UninstallString.ToLower().Replace("/i", "/x").Split()[1];
+                        prdtile.MSIUninstallString = gcInstall.UninstallString.ToLower().Replace("/i", "/x").Split()[1];
                     }
-                    Version ver = ParseInstalledVersion(gcinstll.Version);
-                    Version av = new Version(prd.Attribute("version").Value);
-                    if (ver < av)
+                    Version ver = ParseInstalledVersion(gcInstall.Version);
+                    Version catalogVersion = new Version(prd.Attribute("version").Value);
+                    if (ver < catalogVersion)
                     {
                         prdtile.TileType = (alreadyDownloaded ? DTITileControl.TileTypeEnum.DTIUpgradeDownloaded : DTITileControl.TileTypeEnum.Upgrade);
                         return prdtile;
                     }
-                    else if (ver > av)
+                    else if (ver > catalogVersion)
                     {
                         prdtile.TileType = DTITileControl.TileTypeEnum.NewerVersion;
                         return prdtile;
                     }
-                    else if (ver == av)
+                    else if (ver == catalogVersion)
                     {
                         if (prd.Attribute("CheckInstallationType") != null && prd.Attribute("CheckInstallationType").Value == "true")
                         {

@@ -37,7 +37,7 @@ namespace GrapeCity.Installers.Ultimate.Variables
 
         internal static string DownloadLocation { get; set; }
 
-        internal static List<GrapeCityContainer> GCCntanrs { get; set; }
+        internal static List<GrapeCityContainer> GCContainers { get; set; }
 
         internal static string UserGuid { get; set; }
 
