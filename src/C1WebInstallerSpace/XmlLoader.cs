@@ -281,15 +281,15 @@ namespace C1WebInstallerSpace
               return false;
           }
 
-          foreach (XmlNode xerXmlNode in setupEntryList)
+          foreach (XmlNode setupEntryNode in setupEntryList)
           {
               // An entry with no child nodes is skipped entirely, even if it has attributes.
-              if (xerXmlNode.HasChildNodes)
+              if (setupEntryNode.HasChildNodes)
               {
                   SetupEntry setupEntry = new SetupEntry();
 
                   // obtain the attributes of the SetupEntry element
-                  foreach (XmlAttribute attrib in xerXmlNode.Attributes)
+                  foreach (XmlAttribute attrib in setupEntryNode.Attributes)
                   {
                       // A bad attribute, such as a version string that the Version constructor
                       // rejects, is skipped so the rest of the entry still loads.
@@ -363,7 +363,7 @@ namespace C1WebInstallerSpace
                   }
 
                   // obtain the child nodes of the SetupEntry element
-                  foreach (XmlNode xmlNode in xerXmlNode.ChildNodes)
+                  foreach (XmlNode xmlNode in setupEntryNode.ChildNodes)
                   {
                       var strInfo = xmlNode.InnerText;                     
                       int intValue = 0;
@@ -432,11 +432,11 @@ namespace C1WebInstallerSpace
           setupEntryList = installerDoc.GetElementsByTagName("SetupPackages");
           if (setupEntryList != null && setupEntryList.Count > 0)
           {
-              foreach (XmlNode xmlNodeList in setupEntryList)
+              foreach (XmlNode sectionNode in setupEntryList)
               {
-                  if (xmlNodeList.HasChildNodes)
+                  if (sectionNode.HasChildNodes)
                   {
-                      foreach (XmlNode xmlNode in xmlNodeList.ChildNodes)
+                      foreach (XmlNode xmlNode in sectionNode.ChildNodes)
                       {
                           var productIDList = xmlNode.InnerText;
                           if (productIDList != null && productIDList.Length > 0)
@@ -477,11 +477,11 @@ namespace C1WebInstallerSpace
           setupEntryList = installerDoc.GetElementsByTagName("ProgramHelp");
           if (setupEntryList != null && setupEntryList.Count > 0)
           {
-              foreach (XmlNode xmlNodeList in setupEntryList)
+              foreach (XmlNode sectionNode in setupEntryList)
               {
-                  if (xmlNodeList.HasChildNodes)
+                  if (sectionNode.HasChildNodes)
                   {
-                      foreach (XmlNode xmlNode in xmlNodeList.ChildNodes)
+                      foreach (XmlNode xmlNode in sectionNode.ChildNodes)
                       {
                           var strValue = xmlNode.InnerText;
                           if (strValue != null && strValue.Length > 0)
@@ -499,11 +499,11 @@ namespace C1WebInstallerSpace
                                       var strSize = strValue.Split(',');
                                       if (strSize != null && (strSize.Length == 2))
                                       {
-                                          int h = 0;
                                           int w = 0;
-                                          if (int.TryParse(strSize[0], out h) && int.TryParse(strSize[1], out w))
+                                          int h = 0;
+                                          if (int.TryParse(strSize[0], out w) && int.TryParse(strSize[1], out h))
                                           {
-                                              this.ProgramHelpSize = new Size(h, w);
+                                              this.ProgramHelpSize = new Size(w, h);
                                           }
                                       }
                                       break;
@@ -521,11 +521,11 @@ namespace C1WebInstallerSpace
           setupEntryList = installerDoc.GetElementsByTagName("ProgramData");
           if (setupEntryList != null && setupEntryList.Count > 0)
           {
-              foreach (XmlNode xmlNodeList in setupEntryList)
+              foreach (XmlNode sectionNode in setupEntryList)
               {
-                  if (xmlNodeList.HasChildNodes)
+                  if (sectionNode.HasChildNodes)
                   {
-                      foreach (XmlNode xmlNode in xmlNodeList.ChildNodes)
+                      foreach (XmlNode xmlNode in sectionNode.ChildNodes)
                       {
                           var strValue = xmlNode.InnerText;
                           if (strValue != null && strValue.Length > 0)
