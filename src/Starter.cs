@@ -18,14 +18,14 @@ namespace GrapeCity.Installers.Ultimate
             {
                 // Two WriteLog loops are started, and both write the same file until
                 // OperationsCompleted is set; as background threads they end with the process.
-                var wGetWholeJsonFromAzureThread = new Thread(WriteLog) { IsBackground = true };
-                wGetWholeJsonFromAzureThread.Start();
+                var writeLogThread = new Thread(WriteLog) { IsBackground = true };
+                writeLogThread.Start();
 
                 var sendStartData = new Thread(SendStartServerData);
                 sendStartData.Start();
 
-                var wroteLogBeforeShowMainWindowThread = new Thread(WriteLog) { IsBackground = true };
-                wroteLogBeforeShowMainWindowThread.Start();
+                var secondWriteLogThread = new Thread(WriteLog) { IsBackground = true };
+                secondWriteLogThread.Start();
 
                 Variables.Global.NoInternet = false;
             }
@@ -50,10 +50,10 @@ namespace GrapeCity.Installers.Ultimate
             if (Operations.RegistryOperations.CheckInitInfoSent() == false)
             {
                 Operations.CommonOps.AddToLog(Operations.CommonOps.GetResourceString("InfoSend"),toSend);
-                string a = WebClientEx.SendRequest(tgtServer, new[] { "installdata=" + base64str });
+                string reply = WebClientEx.SendRequest(tgtServer, new[] { "installdata=" + base64str });
 
                 // A null reply would throw here.
-                if (a.ToLower().Contains("exception") == false)
+                if (reply.ToLower().Contains("exception") == false)
                 {
                     Operations.CommonOps.AddToLog(Operations.CommonOps.GetResourceString("ErrorInfoSend"), toSend);
                     Operations.RegistryOperations.SetInitInfoSent();
