@@ -54,8 +54,8 @@ namespace GrapeCity.Installers.Ultimate
             try
             {
                 // load the activation tool assembly and query its installed keys
-                Assembly a = Assembly.Load(File.ReadAllBytes(_c1LicxExePath), null);
-                Type queryKeysType = (a != null) ? a.GetType("C1LicenseActivation.QueryKeys") : null;
+                Assembly assembly = Assembly.Load(File.ReadAllBytes(_c1LicxExePath), null);
+                Type queryKeysType = (assembly != null) ? assembly.GetType("C1LicenseActivation.QueryKeys") : null;
                 if (queryKeysType != null)
                 {
                     BindingFlags bindFlags = BindingFlags.Public | BindingFlags.Static;
@@ -71,7 +71,6 @@ namespace GrapeCity.Installers.Ultimate
                 CommonOps.AddToLog(CommonOps.GetResourceString("LineLog"), 57.ToString());
                 CommonOps.AddToLog(CommonOps.GetResourceString("ExceptionLog"), ex.Message);
                 CommonOps.AddToLog(CommonOps.GetResourceString("TargetsiteLog"), ex.TargetSite.ToString());
-                aryKeys = null;
                 return null;
             }
 
