@@ -60,12 +60,12 @@ namespace GrapeCity.Installers.Ultimate
                 Global.Splash = new SplashScreen("UltimateSplash.png");
                 Global.Splash.Show(false);
                 ReadArgs(e.Args);
-                bool CreatedNew;
+                bool createdNew;
                 // The mutex is created already owned and kept in a static field, so it stays held
                 // until this process exits. A name without a "Global\" prefix only blocks a second
                 // copy in the same session.
-                _mutex = new Mutex(true, MutexName, out CreatedNew);
-                if (!CreatedNew)
+                _mutex = new Mutex(true, MutexName, out createdNew);
+                if (!createdNew)
                 {
                     DTIMessageBoxWithScrollBar messageBox = new DTIMessageBoxWithScrollBar(CommonOps.GetResourceString("Error"), CommonOps.GetResourceString("AnotherInstanceRunning"), MessageBoxButton.OK, false);
                     messageBox.ShowDialog();
@@ -81,8 +81,8 @@ namespace GrapeCity.Installers.Ultimate
             {
                 CommonOps.AddToLog(CommonOps.GetResourceString("RestartAdminLog"), "");
                 string exeName = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                string path = Environment.CommandLine;
-                ProcessStartInfo startInfo = new ProcessStartInfo(exeName, path);
+                string commandLine = Environment.CommandLine;
+                ProcessStartInfo startInfo = new ProcessStartInfo(exeName, commandLine);
                 startInfo.UseShellExecute = true;
                 // With UseShellExecute on, "runas" brings up the UAC prompt. If the user declines,
                 // Start throws, which is logged below.
@@ -127,10 +127,10 @@ namespace GrapeCity.Installers.Ultimate
                     {
                         if (key != null)
                         {
-                            int value = (int)0;
+                            int value = 0;
                             // A missing value reads as 0. A non-integer value also stays 0, so it
                             // counts as unset and gets overwritten.
-                            object regVal = key.GetValue(keyentry, (object)value);
+                            object regVal = key.GetValue(keyentry, value);
                             if (regVal != null && regVal is int) value = (int)regVal;
                             // Only exactly 1 counts as already set.
                             isSet = (value == 1);
@@ -154,7 +154,7 @@ namespace GrapeCity.Installers.Ultimate
                         {
                             if (key != null)
                             {
-                                key.SetValue(keyentry, (int)1, RegistryValueKind.DWord);
+                                key.SetValue(keyentry, 1, RegistryValueKind.DWord);
                                 isSet = true;
                             }
                         }
