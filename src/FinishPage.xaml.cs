@@ -34,10 +34,10 @@ namespace GrapeCity.Installers.Ultimate
 
             // Button text, tooltip and width switch between renew and activate depending on
             // whether the licence check finds an installed licence.
-            bool uv = Misc.CheckIfUltimateInstalled();
-            ActivateBtn.Content = uv ? CommonOps.GetResourceString("RenLicx") : CommonOps.GetResourceString("ActLicx");
-            ActivateBtn.ToolTip = uv ? CommonOps.GetResourceString("LicenseBtnToolTip") : null;
-            ActivateBtn.Width = uv ? 190 : 150;
+            bool ultimateInstalled = Misc.CheckIfUltimateInstalled();
+            ActivateBtn.Content = ultimateInstalled ? CommonOps.GetResourceString("RenLicx") : CommonOps.GetResourceString("ActLicx");
+            ActivateBtn.ToolTip = ultimateInstalled ? CommonOps.GetResourceString("LicenseBtnToolTip") : null;
+            ActivateBtn.Width = ultimateInstalled ? 190 : 150;
         }
 
         #endregion

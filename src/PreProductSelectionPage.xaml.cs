@@ -129,14 +129,14 @@ namespace GrapeCity.Installers.Ultimate
 
         private void PopulateTiles()
         {
-            bool uv = Misc.CheckIfUltimateInstalled();
-            Global.UltimateLicenseFound = uv;
-            CommonOps.AddToLog(CommonOps.GetResourceString("UltInstLog"), uv.ToString());
+            bool ultimateInstalled = Misc.CheckIfUltimateInstalled();
+            Global.UltimateLicenseFound = ultimateInstalled;
+            CommonOps.AddToLog(CommonOps.GetResourceString("UltInstLog"), ultimateInstalled.ToString());
 
-            userIntgrid.ColumnDefinitions[1].Width = uv ? new GridLength(200) : new GridLength(150);
-            ActvBtn.Content = uv ? CommonOps.GetResourceString("RenLicx") : CommonOps.GetResourceString("ActLicx");
-            ActvBtnToolTipBody.Text = uv ? CommonOps.GetResourceString("LicenseBtnToolTip") : CommonOps.GetResourceString("ActLicxToolTip");
-            ActvBtn.Width = uv ? 200 : 150;
+            userIntgrid.ColumnDefinitions[1].Width = ultimateInstalled ? new GridLength(200) : new GridLength(150);
+            ActvBtn.Content = ultimateInstalled ? CommonOps.GetResourceString("RenLicx") : CommonOps.GetResourceString("ActLicx");
+            ActvBtnToolTipBody.Text = ultimateInstalled ? CommonOps.GetResourceString("LicenseBtnToolTip") : CommonOps.GetResourceString("ActLicxToolTip");
+            ActvBtn.Width = ultimateInstalled ? 200 : 150;
 
             // Clears the old list before the new tiles replace it.
             ProductTileContainer.Tiles?.Clear();
@@ -162,15 +162,15 @@ namespace GrapeCity.Installers.Ultimate
 
 
             // The handlers are attached only to the new tiles, after the count is taken.
-            foreach (var tl in ProductTileContainer.Tiles)
+            foreach (var tile in ProductTileContainer.Tiles)
             {
-                tl.TileAdded += Tl_TileAdded;
-                tl.TileRemoved += Tl_TileRemoved;
+                tile.TileAdded += Tl_TileAdded;
+                tile.TileRemoved += Tl_TileRemoved;
             }
-            var bytes = CommonOps.GetTotalSizeToBeDeposited(
+            var gigabytes = CommonOps.GetTotalSizeToBeDownloaded(
                 ProductTileContainer.Tiles.Where(t=>t.cbSelect.IsChecked==true).ToList());
             // Size is shown with four decimals in GB.
-            totalTxt.Text = $"{totalProducts} Items Selected, {bytes.ToString("N4")} GB";
+            totalTxt.Text = $"{totalProducts} Items Selected, {gigabytes.ToString("N4")} GB";
         }
 
         private void Tl_TileRemoved(object sender, EventArgs e)
@@ -183,10 +183,10 @@ namespace GrapeCity.Installers.Ultimate
                 Application.Current.Resources["GenerateBtnStyle"] as Style :
                 Application.Current.Resources["GenerateBtnDisabledStyle"] as Style; 
 
-            var bytes = CommonOps.GetTotalSizeToBeDeposited(
+            var gigabytes = CommonOps.GetTotalSizeToBeDownloaded(
                 ProductTileContainer.Tiles.Where(t => t.cbSelect.IsChecked == true).ToList());
 
-            totalTxt.Text = $"{totalProducts} Items Selected, {bytes.ToString("N4")} GB";
+            totalTxt.Text = $"{totalProducts} Items Selected, {gigabytes.ToString("N4")} GB";
         }
 
 
@@ -199,10 +199,10 @@ namespace GrapeCity.Installers.Ultimate
                 Application.Current.Resources["GenerateBtnStyle"] as Style :
                 Application.Current.Resources["GenerateBtnDisabledStyle"] as Style;
 
-            var bytes = CommonOps.GetTotalSizeToBeDeposited(
+            var gigabytes = CommonOps.GetTotalSizeToBeDownloaded(
                 ProductTileContainer.Tiles.Where(t => t.cbSelect.IsChecked == true).ToList());
 
-            totalTxt.Text = $"{totalProducts} Items Selected, {bytes.ToString("N4")} GB";
+            totalTxt.Text = $"{totalProducts} Items Selected, {gigabytes.ToString("N4")} GB";
         }
         #endregion events
 

@@ -79,7 +79,7 @@ namespace GrapeCity.Installers.Ultimate.Operations
         /// GB still to download for the tiles; installers already downloaded are left out. A size
         /// not yet known is asked of the server and kept on the tile.
         /// </summary>
-        internal static double GetTotalSizeToBeDeposited(List<DTITileControl> tiles)
+        internal static double GetTotalSizeToBeDownloaded(List<DTITileControl> tiles)
         {
             long total = 0;
             foreach (DTITileControl tile in tiles.Where(t => t.TileType != DTITileControl.TileTypeEnum.DTIUpgradeDownloaded))
