@@ -55,7 +55,7 @@ namespace GrapeCity.Installers.Ultimate
                         button3.HorizontalAlignment = HorizontalAlignment.Center;
                         button3.Content = CommonOps.GetResourceString("Cancel");
                         button3.Style = (Style)Application.Current.Resources["ExitPageButtonStyle"];
-                        button3.Click += this.CancelButton1_Click;
+                        button3.Click += this.CancelButton_Click;
                         Grid.SetColumn(button3, 1);
                         this.ButtonGrid.Children.Add(button3);
                          break;
@@ -75,7 +75,7 @@ namespace GrapeCity.Installers.Ultimate
                         button5.HorizontalAlignment = HorizontalAlignment.Center;
                         button5.Content = CommonOps.GetResourceString("No");
                         button5.Style = (Style)Application.Current.Resources["ExitPageButtonStyle"];
-                        button5.Click += this.CancelButton1_Click;
+                        button5.Click += this.CancelButton_Click;
                         Grid.SetColumn(button5, 1);
                         this.ButtonGrid.Children.Add(button5);
                         break;
@@ -98,14 +98,14 @@ namespace GrapeCity.Installers.Ultimate
                         button7.HorizontalAlignment = HorizontalAlignment.Center;
                         button7.Content = CommonOps.GetResourceString("No");
                         button7.Style = (Style)Application.Current.Resources["ExitPageButtonStyle"];
-                        button7.Click += this.CancelButton1_Click;
+                        button7.Click += this.CancelButton_Click;
                         Grid.SetColumn(button7, 1);
                         this.ButtonGrid.Children.Add(button7);
                         Button button8 = new Button();
                         button8.HorizontalAlignment = HorizontalAlignment.Center;
                         button8.Content = CommonOps.GetResourceString("Cancel");
                         button8.Style = (Style)Application.Current.Resources["ExitPageButtonStyle"];
-                        button8.Click += this.CancelButton1_Click;
+                        button8.Click += this.CancelButton_Click;
                         Grid.SetColumn(button8, 2);
                         this.ButtonGrid.Children.Add(button8);
                         break;
@@ -116,7 +116,7 @@ namespace GrapeCity.Installers.Ultimate
         /// <summary>
         /// false means the user declined. Every button except the first one uses this handler.
         /// </summary>
-        private void CancelButton1_Click(object sender, RoutedEventArgs e)
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
             this.DialogResult = false;
         }
