@@ -136,12 +136,12 @@ namespace GrapeCity.Installers.Ultimate.Operations
             string x = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
             // Reads the 32-bit Uninstall view (Wow6432Node) on 64-bit machines, so only entries
             // written by 32-bit installers are seen there.
-            RegistryKey Ret = Registry.LocalMachine.OpenSubKey((Misc.CheckIf64() ? x64 : x) + @"\ComponentOne Wijmo");
-            if (Ret == null) return false;
+            RegistryKey wijmoKey = Registry.LocalMachine.OpenSubKey((Misc.CheckIf64() ? x64 : x) + @"\ComponentOne Wijmo");
+            if (wijmoKey == null) return false;
             // The comparison is case-sensitive here, unlike IsFullInstalled, which lowercases
             // first.
-            if ((Ret.GetValue("InstallationType") as string) == "eval") return false;
-            var currVer = Ret.GetValue("DisplayVersion") as string;
+            if ((wijmoKey.GetValue("InstallationType") as string) == "eval") return false;
+            var currVer = wijmoKey.GetValue("DisplayVersion") as string;
             if (!string.IsNullOrEmpty(ver))
             {
                 return ver == currVer;
@@ -157,10 +157,10 @@ namespace GrapeCity.Installers.Ultimate.Operations
         {
             string x64 = @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall";
             string x = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
-            RegistryKey Ret = Registry.LocalMachine.OpenSubKey(System.IO.Path.Combine(Misc.CheckIf64() ? x64 : x, key));
+            RegistryKey productKey = Registry.LocalMachine.OpenSubKey(System.IO.Path.Combine(Misc.CheckIf64() ? x64 : x, key));
             try
             {
-                return (Ret.GetValue("InstallationType") as string).ToLower() != "eval";
+                return (productKey.GetValue("InstallationType") as string).ToLower() != "eval";
             }
             catch (Exception e)
             {
@@ -178,11 +178,11 @@ namespace GrapeCity.Installers.Ultimate.Operations
         {
             string x64 = @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall";
             string x = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
-            RegistryKey Ret = Registry.LocalMachine.OpenSubKey((Misc.CheckIf64() ? x64 : x) + @"\ComponentOne Wijmo");
-            if (Ret == null) return false;
-            if ((Ret.GetValue("InstallationType") as string) == "eval")
+            RegistryKey wijmoKey = Registry.LocalMachine.OpenSubKey((Misc.CheckIf64() ? x64 : x) + @"\ComponentOne Wijmo");
+            if (wijmoKey == null) return false;
+            if ((wijmoKey.GetValue("InstallationType") as string) == "eval")
             {
-                if ((Ret.GetValue("DisplayVersion") as string) == version)
+                if ((wijmoKey.GetValue("DisplayVersion") as string) == version)
                     return true;
             }
             return false;
@@ -199,7 +199,7 @@ namespace GrapeCity.Installers.Ultimate.Operations
             if (Global.GCContainers == null)
             {
                 Global.GCContainers = new List<GrapeCityContainer>();
-                RegistryKey Ret;
+                RegistryKey uninstallKey;
                 string x64 = @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall";
                 string x = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
                 try
@@ -207,26 +207,26 @@ namespace GrapeCity.Installers.Ultimate.Operations
                     // Per-user entries are read first, then machine-wide ones. A product
                     // registered in both places appears twice, and callers that use FirstOrDefault
                     // take the per-user entry.
-                    Ret = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall");
-                    foreach (string k in Ret.GetSubKeyNames())
+                    uninstallKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall");
+                    foreach (string k in uninstallKey.GetSubKeyNames())
                     {
-                        RegistryKey Ret1 = Ret.OpenSubKey(k);
+                        RegistryKey entryKey = uninstallKey.OpenSubKey(k);
                         // The publisher match is a case-sensitive substring test. Entries with no
                         // Publisher value, or a non-string one, are skipped.
-                        if (Ret1.GetValue("Publisher") is string publisher && publisher.Contains("GrapeCity"))
+                        if (entryKey.GetValue("Publisher") is string publisher && publisher.Contains("GrapeCity"))
                         {
                             // DisplayName and DisplayVersion may be null when the values are
                             // missing or are not strings.
                             Global.GCContainers.Add(new GrapeCityContainer
                             {
-                                ProductName = Ret1.GetValue("DisplayName") as string,
-                                Version = Ret1.GetValue("DisplayVersion") as string,
-                                UninstallString = Ret1.GetValue("UninstallString")?.ToString()
+                                ProductName = entryKey.GetValue("DisplayName") as string,
+                                Version = entryKey.GetValue("DisplayVersion") as string,
+                                UninstallString = entryKey.GetValue("UninstallString")?.ToString()
                             });
                         }
-                        Ret1.Close();
+                        entryKey.Close();
                     }
-                    Ret.Close();
+                    uninstallKey.Close();
                 }
                 catch (Exception e)
                 {
@@ -240,22 +240,22 @@ namespace GrapeCity.Installers.Ultimate.Operations
                 }
                 try
                 {
-                    Ret = Registry.LocalMachine.OpenSubKey(Misc.CheckIf64() ? x64 : x);
-                    foreach (string k in Ret.GetSubKeyNames())
+                    uninstallKey = Registry.LocalMachine.OpenSubKey(Misc.CheckIf64() ? x64 : x);
+                    foreach (string k in uninstallKey.GetSubKeyNames())
                     {
-                        RegistryKey Ret1 = Ret.OpenSubKey(k);
-                        if (Ret1.GetValue("Publisher") is string publisher && publisher.Contains("GrapeCity"))
+                        RegistryKey entryKey = uninstallKey.OpenSubKey(k);
+                        if (entryKey.GetValue("Publisher") is string publisher && publisher.Contains("GrapeCity"))
                         {
                             Global.GCContainers.Add(new GrapeCityContainer
                             {
-                                ProductName = Ret1.GetValue("DisplayName") as string,
-                                Version = Ret1.GetValue("DisplayVersion") as string,
-                                UninstallString = Ret1.GetValue("UninstallString")?.ToString()
+                                ProductName = entryKey.GetValue("DisplayName") as string,
+                                Version = entryKey.GetValue("DisplayVersion") as string,
+                                UninstallString = entryKey.GetValue("UninstallString")?.ToString()
                             });
                         }
-                        Ret1.Close();
+                        entryKey.Close();
                     }
-                    Ret.Close();
+                    uninstallKey.Close();
                 }
                 catch (Exception e)
                 {
