@@ -84,9 +84,9 @@ namespace GrapeCity.Installers.Ultimate
                 mainGrid.Children.Clear();
                 currentRow = currentColumn = 0;
                 SetGridRows();
-                foreach (var dtt in _dtiTileControls)
+                foreach (var tile in _dtiTileControls)
                 {
-                    AddTile(dtt);
+                    AddTile(tile);
                 }
             }
         }

@@ -118,10 +118,10 @@ namespace GrapeCity.Installers.Ultimate
 
         private void ActvBtn_Click(object sender, RoutedEventArgs e)
         {
-            LicenseWindow l = new LicenseWindow();
+            LicenseWindow licenseWindow = new LicenseWindow();
             // Tiles are rebuilt only when the licence window closes with a true result, so licence
             // changes show up on the tiles.
-            if (l.ShowDialog() == true)
+            if (licenseWindow.ShowDialog() == true)
             {
                 PopulateTiles();
             }
